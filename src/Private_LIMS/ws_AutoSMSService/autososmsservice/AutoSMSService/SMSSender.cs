@@ -10,7 +10,6 @@ using System.Net.NetworkInformation;
 
 public class SMSSender
 {
-    DBmanager db = new DBmanager();
     DataLog dl = new DataLog();
     BackgroundWorker bwWork = new BackgroundWorker();
     System.Timers.Timer timer1 = new System.Timers.Timer();
@@ -64,7 +63,7 @@ public class SMSSender
     {
         string strqry = @"select SMS_ID,MOBILE_NO,SMS_TEXT,TemplateID from sms where IsSend=0 " +
             "  and hour(timediff(now(),EntDate))<=5 ";
-        return db.GetDataTable(strqry);
+        return Util.getDT(strqry);
     }
     private string quoteID(object value)
     {
@@ -101,7 +100,7 @@ public class SMSSender
                         else
                         {
                             string strQry = "update sms set dtSent=NOW(),IsSend=-1 where SMS_ID=" + quoteID(dr["SMS_ID"]) + " ";
-                            db.ExecuteDML(strQry);
+                            Util.ExecuteDML(strQry);
                             dlREC.strPrefix = "Failure";
                             dlREC.GeneralLog("Wrong Mobile No : " + Util.GetString(dr["MOBILE_NO"]));
                         }
@@ -165,7 +164,7 @@ public class SMSSender
         try
         {
             string strQry = "update sms set dtSent=NOW(),IsSend=1 where SMS_ID in (" + SMSID_List + ")";
-            db.ExecuteDML(strQry);
+            Util.ExecuteDML(strQry);
         }
         catch (Exception ex)
         {
@@ -179,7 +178,7 @@ public class SMSSender
         try
         {
             string strQry = "update sms set dtSent=NOW(),IsSend=-1 where SMS_ID in ("+ Error_List +")";
-            db.ExecuteDML(strQry);
+            Util.ExecuteDML(strQry);
         }
         catch (Exception ex)
         {

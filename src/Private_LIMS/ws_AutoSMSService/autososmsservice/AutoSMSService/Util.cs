@@ -114,7 +114,7 @@ public static class Util
             mycon.Open();
         }
         MySqlTransaction Trans = mycon.BeginTransaction();
-        int Result = MySqlHelper.ExecuteNonQuery(Trans, CommandType.Text, strQuery);
+        int Result = MySqlHelper.ExecuteNonQuery(mycon, strQuery);
         if (Result > 0)
         {
             Trans.Commit();
