@@ -11,7 +11,7 @@ public class SMSSenderTests
         Util.exeQuery("delete from sms");
         using (TestGateway gateway = new TestGateway())
         {
-            string first = TestGateway.Queue("9876543210", "Report ready", "T1");
+            string first = TestGateway.Queue("9876543210", "Report ready & paid ~ 100%", "T1");
             string second = TestGateway.Queue("9123456780", "Sample collected", "T2");
             string shortNumber = TestGateway.Queue("12345", "Wrong number");
             string old = TestGateway.Queue("9000000001", "Too old", hoursAgo: 24);
@@ -19,13 +19,31 @@ public class SMSSenderTests
 
             new SMSSender().sendSMS();
 
-            Assert.Equal(new[] { "9876543210 T1 Report ready", "9123456780 T2 Sample collected" },
+            Assert.Equal(new[] { "9876543210 T1 Report ready & paid ~ 100%", "9123456780 T2 Sample collected" },
                 gateway.Requests.Select(q => q["mobile"] + " " + q["template"] + " " + q["text"]));
             Assert.Equal("1 1", TestGateway.State(first));
             Assert.Equal("1 1", TestGateway.State(second));
             Assert.Equal("-1 1", TestGateway.State(shortNumber));
             Assert.Equal("0 0", TestGateway.State(old));
             Assert.Equal("1 0", TestGateway.State(sent));
+        }
+    }
+
+    [Fact]
+    public void LeavesTheRowUnsentWhenTheGatewayFailsAndSendsItOnTheNextRun()
+    {
+        Util.exeQuery("delete from sms");
+        string id = TestGateway.Queue("9876543210", "Report ready");
+
+        new SMSSender().sendSMS(); // no gateway listens
+
+        Assert.Equal("0 0", TestGateway.State(id));
+        using (TestGateway gateway = new TestGateway())
+        {
+            new SMSSender().sendSMS();
+
+            Assert.Single(gateway.Requests);
+            Assert.Equal("1 1", TestGateway.State(id));
         }
     }
 

@@ -87,10 +87,13 @@ public class SMSSender
                         if (Util.GetString(dr["MOBILE_NO"]).Length == 10)
                         {
                             spath = spath.Replace("MOBILENO", Util.GetString(dr["MOBILE_NO"]));
-                            spath = spath.Replace("SMSTEXT", Util.GetString(dr["SMS_TEXT"]));
+                            spath = spath.Replace("SMSTEXT", WebUtility.UrlEncode(Util.GetString(dr["SMS_TEXT"])));
                             spath = spath.Replace("TEMPLATEID", Util.GetString(dr["TemplateID"]));
                             spath = spath.Replace("~", "&");
-                            SendSMSNEW(spath);
+                            if (SendSMSNEW(spath) == "-1")
+                            {
+                                continue; // Not sent: IsSend stays 0 and the next run tries again
+                            }
                             dlREC.strPrefix = "Success";
                             dlREC.GeneralLog("SMSID-" + Util.GetString(dr["SMS_ID"]) + " Mobile No : " + Util.GetString(dr["MOBILE_NO"]) + "  " + DateTime.Now.ToString());
 
