@@ -140,20 +140,19 @@ public class SMSSender
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
-            string PostData = "";
+            string strResponse = "";
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Path);
             request.Timeout = 30000;
             request.ReadWriteTimeout = 30000;
             request.Method = "GET";
             using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
             {
-                int code = (int)response.StatusCode;
                 using (StreamReader sr = new StreamReader(response.GetResponseStream()))
                 {
-                    PostData = sr.ReadToEnd();
+                    strResponse = sr.ReadToEnd();
                 }
             }
-            return PostData;
+            return strResponse;
         }
         catch (Exception ex)
         {
