@@ -74,8 +74,7 @@ public static class Util
 
     public static string getHash()
     {
-        string X = GetString(Guid.NewGuid()).Replace("-", "");
-        return X;
+        return GetString(Guid.NewGuid()).Replace("-", "");
     }
     public static MySqlConnection GetMySqlCon()
     {
@@ -239,7 +238,7 @@ public static class Util
     }
     public static DateTime GetMinDateTime()
     {
-        return DateTime.Parse("01/jan/0001");
+        return DateTime.MinValue;
     }
     public static string GetString(Object obj)
     {
@@ -265,7 +264,7 @@ public static class Util
         StringBuilder sb = new StringBuilder();
         for (int i = 0; i <= hexString.Length - 2; i += 2)
         {
-            sb.Append(Convert.ToString(Convert.ToChar(int.Parse(hexString.Substring(i, 2), System.Globalization.NumberStyles.HexNumber))));
+            sb.Append(Convert.ToChar(int.Parse(hexString.Substring(i, 2), System.Globalization.NumberStyles.HexNumber)));
         }
         return sb.ToString();
     }
@@ -274,11 +273,7 @@ public static class Util
         string hex = "";
         foreach (char c in asciiString)
         {
-            int tmp = c;
-
-            hex += String.Format("{0:x2}", (uint)System.Convert.ToUInt32(tmp.ToString()));
-
-
+            hex += String.Format("{0:x2}", Convert.ToUInt32(c));
         }
         return hex.ToUpper();
     }
@@ -287,7 +282,7 @@ public static class Util
         s = s.Replace(" ", "");
         byte[] buffer = new byte[s.Length / 2];
         for (int i = 0; i < s.Length; i += 2)
-            buffer[i / 2] = (byte)Convert.ToByte(s.Substring(i, 2), 16);
+            buffer[i / 2] = Convert.ToByte(s.Substring(i, 2), 16);
         return buffer;
     }
     public static string ByteArrayToHexString(byte[] data)
